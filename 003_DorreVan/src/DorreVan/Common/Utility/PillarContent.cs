@@ -155,7 +155,7 @@ namespace DorreVan.Common.Utility
                 String _contentPath = Assembly.GetEntryAssembly().Location.ToString();
                 _contentPath = _contentPath.Remove(_contentPath.LastIndexOf("\\"));
                 _pillarContentXmlPath = _pillarContentXmlPath.Replace(_contentPath, "").Trim();
-                _pillarContentXmlPath = ValnoTra.DynamicContentFolder + _pillarContentXmlPath;
+                _pillarContentXmlPath = HPCultureInfo.DynamicContentFolder + _pillarContentXmlPath;
                 return _pillarContentXmlPath;
             }
         }
