@@ -158,7 +158,7 @@ namespace BRIVAZA
 
             if (url == null)
             {
-                url = urlList[0];
+                url = System.Configuration.ConfigurationManager.AppSettings["ESQueryUrl"] ?? urlList[0];
             }
 
             if (String.IsNullOrEmpty(countryCd))

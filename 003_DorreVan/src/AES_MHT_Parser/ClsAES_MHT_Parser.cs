@@ -88,7 +88,7 @@ namespace AES_MHT_Parser
         /// <summary>
         /// AES-TCA Base URL
         /// </summary>
-        private string strbase_URL = "http://warranty.example/embed/TCA-AES?lc=en&dlc=en&cc=us";
+        private string strbase_URL = System.Configuration.ConfigurationManager.AppSettings["AESBaseUrl"] ?? "http://warranty.example/embed/TCA-AES?lc=en&dlc=en&cc=us";
 
         private string strPN_URL = "&prodName=";
         private string strSN_URL = "&serialnum=";
