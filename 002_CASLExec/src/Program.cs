@@ -77,7 +77,7 @@ namespace CASLExec
                 WDSDate = WDSDate + (Convert.ToInt32(A[i].ToString() + A[i + 1].ToString()) - 30);
             }
 
-            return WDSDate;
+            return "20" + WDSDate;
         }
 
         private static string convertDateFromLegacyCASL(string CASLDate)
