@@ -571,4 +571,37 @@ namespace AdvisorUpgrade
             return 0;
         }
     }
+
+    static class Program
+    {
+        /// <summary>
+        /// Starts the helper job that the first argument names; the helper's result is the exit code.
+        /// </summary>
+        static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0].ToLowerInvariant() : string.Empty)
+            {
+                case "remove":
+                    return FilesAndFolderHelper.RemoveExistingProduct(args[1], Registry.LocalMachine, args[2]);
+                case "removegadget":
+                    return FilesAndFolderHelper.RemoveSideBarGadgetFiles();
+                case "cce":
+                    return FilesAndFolderHelper.CCESettings();
+                case "sysprops":
+                    return FilesAndFolderHelper.UpdateSystemProperties();
+                case "setflag":
+                    return FilesAndFolderHelper.CreateUpdateFlagInRegistry(args[1], args[2]);
+                case "readflag":
+                    string value = FilesAndFolderHelper.ReadUpdateFlagInRegistry(args[1]);
+                    Console.WriteLine(value);
+                    return string.IsNullOrEmpty(value) ? -1 : 0;
+                case "deleteflag":
+                    return FilesAndFolderHelper.DeleteUpdateFlagInRegistry(args[1]);
+                case "exitfile":
+                    return FilesAndFolderHelper.CreateExitFile(args[1], args[2]);
+            }
+
+            return -1;
+        }
+    }
 }
