@@ -244,7 +244,7 @@ namespace DorreVan.Common.SystemStatus
 
             if (conn.Connected)
             {
-                sin.SetupPings(PERF_MONITOR_UPDATE_INTERVAL, (long)WARN_AT_MS, "status-host.example", conn.NetworkInterface);
+                sin.SetupPings(PERF_MONITOR_UPDATE_INTERVAL, (long)WARN_AT_MS, System.Configuration.ConfigurationManager.AppSettings["PingHost"] ?? "status-host.example", conn.NetworkInterface);
             }
             else
             {

@@ -5,12 +5,9 @@ using System.Collections.Generic;
 using System.Management;
 using SecurityStatusServer;
 using System.Diagnostics;
-using DorreVan.Common.Utility.Action;
 using DorreVan.Common.ActionHandler;
-using DorreVan.Common.ActionSource;
 using System.ComponentModel;
 using DorreVan.Common.Utility.Logging;
-using DorreVan.Common.Utility.Utility;
 using System.Security.Principal;
 
 
