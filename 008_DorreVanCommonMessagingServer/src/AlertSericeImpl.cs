@@ -1117,7 +1117,7 @@ namespace DorreVan.Common.Messaging.Server
             {
                 Monitor.Enter(SHARED_ACCESS);
 
-                String CondCluster = Message.REMAININGALERTS + ">0 AND";
+                String CondCluster = Message.REMAININGALERTS + ">0 AND ";
                 CondCluster = CondCluster + Message.NEXTALERTTIME
                     + "<='" + XmlConvert.ToString(DateTime.Now, "yyyy-MM-dd'T'HH:mm:ss") + "'";
 

@@ -216,6 +216,7 @@ namespace DorreVan.Common.Messaging.Server
             WorkItem workItem = null;
 			while (!m_done)
 			{
+				workItem = null;
 				try
 				{
 					Monitor.Enter(m_EventDispatcherLock);

@@ -1,0 +1,79 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using DorreVan.Common.Messaging.Messages;
+using Xunit;
+
+namespace DorreVan.Tests.Messaging
+{
+    public class MessagesTests
+    {
+        [Fact]
+        public void PropertyNamesFollowTheColumnsOfTheShippedSchema()
+        {
+            DataSet ds = new DataSet();
+            ds.ReadXmlSchema(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToDoMessages.xsd"));
+            DataColumnCollection columns = ds.Tables[0].Columns;
+            IEnumerator names = Message.getPropertyNames();
+            for (int i = 0; i < columns.Count; i++)
+            {
+                Assert.True(names.MoveNext());
+                string name = (string)names.Current;
+                Assert.Equal(columns[i].ColumnName, name);
+                Type type = Message.getPropertyType(name);
+                Assert.Equal(type.IsEnum ? typeof(byte) : type, columns[i].DataType);
+            }
+            Assert.False(names.MoveNext());
+        }
+
+        [Fact]
+        public void PropertiesAreReadAndWrittenByColumnNameAndMessagesAreEqualById()
+        {
+            Message msg = new Message();
+            msg.RemaingAlerts = 3;
+            Assert.Equal(3, msg.getProperty(Message.REMAININGALERTS));
+            string changed = null;
+            msg.PropertyChanged += (s, e) => changed = e.PropertyName;
+            msg.setProperty("Severity", eSeverity.Critical, false);
+            Assert.Equal(eSeverity.Critical, msg.Severity);
+            Assert.Null(changed);
+            msg.setProperty("ID", "HPHC-CriticalID", true);
+            Assert.Equal("HPHC-CriticalID", msg.Id);
+            Assert.Equal("ID", changed);
+
+            Message copy = new Message();
+            copy.Id = msg.Id;
+            Assert.Equal(msg, copy);
+            copy.Update(msg);
+            Assert.Equal(eSeverity.Critical, copy.Severity);
+            Assert.NotEqual(msg, new Message());
+        }
+
+        [Fact]
+        public void FilterMatchesItsPropertiesEventsAndStore()
+        {
+            Message msg = new Message();
+            msg.ActionType = "ASLCMD";
+            MessageFilter filter = new MessageFilter("AllASLCMD");
+            filter.SetFilterMsgProperty(Message.ACTIONTYPE, "ASLCMD");
+            filter.Store = Enum_Store.FALSE;
+            Assert.True(filter.DoesMessageMatchFilter(msg, EventType.ms_Modify, Enum_Store.ToDo));
+
+            filter.SetFilterEvent(EventType.MessageDelete);
+            Assert.True(filter.DoesMessageMatchFilter(msg, EventType.ms_Delete, Enum_Store.ToDo));
+            Assert.False(filter.DoesMessageMatchFilter(msg, EventType.ms_Update, Enum_Store.ToDo));
+            Assert.False(filter.DoesMessageMatchFilter(msg, EventType.ms_Delete, Enum_Store.Archive));
+            msg.ActionType = "HPSUCMD";
+            Assert.False(filter.DoesMessageMatchFilter(msg, EventType.ms_Delete, Enum_Store.ToDo));
+        }
+
+        [Fact]
+        public void WrapperStoresLiveInTheToDoTable()
+        {
+            Assert.Equal("ToDoMessages", MessageUtil.GetMessageStoreTableName(Enum_Store.Global));
+            Assert.Equal("ToDoMessages", MessageUtil.GetMessageStoreTableName(Enum_Store.ToDo));
+            Assert.Equal("ArchiveMessages", MessageUtil.GetMessageStoreTableName(Enum_Store.Archive));
+        }
+    }
+}
