@@ -24,5 +24,7 @@ namespace DorreVan.PCHealthSecurity.Lib {
         BatteryMonitor Battery { get; }
 
         StorageMonitor SystemStorage { get; }
+
+        GalroMex GalroMexGadget { get; }
     }
 }

@@ -4,7 +4,6 @@ using DorreVan.Common.Interfaces;
 using System.Windows.Markup;
 using System.Windows.Navigation;
 using DorreVan.Common;
-using DorreVan.PCHealthSecurity.Data;
 using DorreVan.PCHealthSecurity.Controls;
 
 namespace DorreVan.PCHealthSecurity.Windows

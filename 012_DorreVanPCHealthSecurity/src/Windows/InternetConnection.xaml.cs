@@ -3,7 +3,6 @@ using System.Windows.Controls.Primitives;
 using DorreVan.Common.Interfaces;
 using System.Windows.Markup;
 using DorreVan.Common;
-using DorreVan.PCHealthSecurity.Data;
 using DorreVan.PCHealthSecurity.Controls;
 
 namespace DorreVan.PCHealthSecurity.Windows

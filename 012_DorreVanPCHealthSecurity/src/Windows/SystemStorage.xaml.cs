@@ -245,7 +245,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                     RamDriveListBox.SelectedIndex = -1;
                     UnknownDriveListBox.SelectedIndex = -1;
                     NoRootDirectoryDriveListBox.SelectedIndex = -1;
-                    FixedDriveListBox.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
+                    FixedContentControl.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
                 }
                 else if (CDRomDriveListBox.Items.Count > 0)
                 {
@@ -257,7 +257,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                     RamDriveListBox.SelectedIndex = -1;
                     UnknownDriveListBox.SelectedIndex = -1;
                     NoRootDirectoryDriveListBox.SelectedIndex = -1;
-                    RemovableContentControl.Visibility = FixedDriveListBox.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
+                    RemovableContentControl.Visibility = FixedContentControl.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
                 }
                 else if (NetworkDriveListBox.Items.Count > 0)
                 {
@@ -269,7 +269,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                     RamDriveListBox.SelectedIndex = -1;
                     UnknownDriveListBox.SelectedIndex = -1;
                     NoRootDirectoryDriveListBox.SelectedIndex = -1;
-                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = FixedDriveListBox.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
+                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = FixedContentControl.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
                 }
                 else if (RamDriveListBox.Items.Count > 0)
                 {
@@ -281,7 +281,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                     FixedDriveListBox.SelectedIndex = -1;
                     UnknownDriveListBox.SelectedIndex = -1;
                     NoRootDirectoryDriveListBox.SelectedIndex = -1;
-                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = FixedDriveListBox.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
+                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = FixedContentControl.Visibility = UnknownContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
                 }
                 else if (UnknownDriveListBox.Items.Count > 0)
                 {
@@ -293,7 +293,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                     RamDriveListBox.SelectedIndex = -1;
                     FixedDriveListBox.SelectedIndex = -1;
                     NoRootDirectoryDriveListBox.SelectedIndex = -1;
-                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = FixedDriveListBox.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
+                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = FixedContentControl.Visibility = NoRootDirectoryContentControl.Visibility = Visibility.Collapsed;
                 }
                 else if (NoRootDirectoryDriveListBox.Items.Count > 0)
                 {
@@ -305,7 +305,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                     RamDriveListBox.SelectedIndex = -1;
                     UnknownDriveListBox.SelectedIndex = -1;
                     FixedDriveListBox.SelectedIndex = -1;
-                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = FixedDriveListBox.Visibility = Visibility.Collapsed;
+                    RemovableContentControl.Visibility = CDRomContentControl.Visibility = NetworkContentControl.Visibility = RamContentControl.Visibility = UnknownContentControl.Visibility = FixedContentControl.Visibility = Visibility.Collapsed;
                 }
             }
             else
