@@ -1,4 +1,4 @@
-// Example of 003 DorreVan.Common.Utility: Log, CRC32, XMLEdit, ClsRegistry, HPRegistry, ContentRuleEngine.
+// Example of 003 DorreVan.Common.Utility: Log, CRC32, XMLEdit, ClsRegistry, HPRegistry, PillarContent, ContentRuleEngine.
 // Usage: UtilityExample [file]   (CRC32 of the file, else of this exe). Writes HKLM\SOFTWARE\DorreVanExample:
 // run it with MONO_REGISTRY_PATH set to a folder of your own.
 using System;
@@ -36,6 +36,7 @@ namespace UtilityExample
             registry.MetCloseKey(key);
             Console.WriteLine("HPRegistry: LastRun exists " + new HPRegistry().NameExist(@"HKEY_LOCAL_MACHINE\SOFTWARE\DorreVanExample", "LastRun"));
 
+            Console.WriteLine("PillarContent: " + PillarContent.Current.StringFormatter("Example.Checked", DateTime.Now.ToShortDateString()));
             Console.WriteLine("ContentRuleEngine: HPSUInstall " + ContentRuleEngine.ProcessRule("HPSUInstall") + ", HP Software Update at " + (Utilities.GetHpsuInstallStatus() ?? "(not installed)"));
             Log.Info("UtilityExample done");
         }

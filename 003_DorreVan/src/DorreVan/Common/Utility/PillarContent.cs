@@ -78,7 +78,7 @@ namespace DorreVan.Common.Utility
         public String GetContentForAsm(Assembly asm)
         {
             String _path = asm.Location;
-            String _pillarRoot = _path.Substring(0, _path.LastIndexOf("\\") + 1);
+            String _pillarRoot = _path.Substring(0, _path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             String _rootNode = String.Format("DorreVan.{0}.Content", asm.ManifestModule.ScopeName.Replace(".dll", "").Replace(".exe", ""));
 
             String _pillarContentXmlPath = String.Format("{0}{1}.xml", _pillarRoot, _rootNode);
@@ -153,7 +153,7 @@ namespace DorreVan.Common.Utility
                 //path where the Content folder resides for now its only localization
                 String _pillarContentXmlPath = String.Format("{0}{1}.xml", this._pillarRoot, this._rootNode);
                 String _contentPath = Assembly.GetEntryAssembly().Location.ToString();
-                _contentPath = _contentPath.Remove(_contentPath.LastIndexOf("\\"));
+                _contentPath = _contentPath.Remove(_contentPath.LastIndexOf(Path.DirectorySeparatorChar));
                 _pillarContentXmlPath = _pillarContentXmlPath.Replace(_contentPath, "").Trim();
                 _pillarContentXmlPath = HPCultureInfo.DynamicContentFolder + _pillarContentXmlPath;
                 return _pillarContentXmlPath;
