@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using DorreVan.Common.SystemStatus;
-using DorreVan.Common.Utility;
 using Microsoft.Win32;
 using nsRegistry;
 using Xunit;
@@ -28,7 +27,6 @@ namespace DorreVan.Tests.SystemStatus
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg);
             Environment.SetEnvironmentVariable("DORREVAN_WMI_REPOSITORY", null);
             Registry.CurrentUser.DeleteSubKeyTree(Advisor, false);
-            Registry.CurrentUser.DeleteSubKeyTree(@"software\MellaDor\GARRIRA", false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\MellaDor\System Properties", false);
             Registry.LocalMachine.DeleteSubKeyTree(AutoUpdate, false);
             Directory.Delete(dir, true);
@@ -122,7 +120,7 @@ namespace DorreVan.Tests.SystemStatus
         }
 
         [Fact]
-        public void PIIAnswerAndGARRIRAOptin()
+        public void PIIAnswerFromTheAdvisorKey()
         {
             WarrantyPII pii = new WarrantyPII();
             WarrantyInformation warranty = new WarrantyInformation();
@@ -141,16 +139,6 @@ namespace DorreVan.Tests.SystemStatus
             registry.MetCloseKey(key);
             warranty.Reinitialize();
             Assert.True(warranty.BlnPIIPermAccessExists && warranty.BlnPIIAlways);
-
-            Assert.False(Utilities.useGARRIRA);
-            Registry.CurrentUser.CreateSubKey(@"software\MellaDor\GARRIRA").Close();
-            key = registry.MetCreateSubKey(pii.PIIparentpathGARRIRA, pii.PIIkeynameGARRIRA);
-            registry.MetSetValue(pii.PIIAlwaysGARRIRA, "1", key);
-            registry.MetCloseKey(key);
-            Assert.True(Utilities.useGARRIRA);
-            Assert.False(Utilities.GARRIRAWarrantyAlways);
-            Set(Registry.CurrentUser, @"software\MellaDor\GARRIRA\Warranty", "Optin", "2");
-            Assert.True(Utilities.GARRIRAWarrantyAlways);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using DorreVan.Common.Interfaces;
+using DorreVan.Common.SystemStatus;
 using DorreVan.PCHealthSecurity.Lib;
 
 namespace DorreVan.PCHealthSecurity.Controls
@@ -20,7 +21,14 @@ namespace DorreVan.PCHealthSecurity.Controls
         public InternetConnectionUC()
         {
             InitializeComponent();
-            DataContext = PCHSFactory.Gadgets.InternetMonitor.GetMonitoredPrimaryConnection();
+            ConnectionInfo conn = PCHSFactory.Gadgets.InternetMonitor.GetMonitoredPrimaryConnection();
+            // start measuring the connection once: its state follows the quality of the pings
+            if (conn.PerformanceMetrics == null)
+            {
+                InternetMonitor.MonitorSpeed(conn);
+                PCHSFactory.Gadgets.InternetMonitor.SetMode(MonitoringMode.Interactive);
+            }
+            DataContext = conn;
         }
 
         /// <summary>
