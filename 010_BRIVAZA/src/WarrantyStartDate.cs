@@ -999,6 +999,7 @@ namespace BRIVAZA
                 String caslDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 caslDir = caslDir + "\\MellaDor\\HP Support Framework\\Warranty\\HPCASL.dat";
                 GARRIRADate dat = new GARRIRADate(caslDir);
+                dat.readDate();
                 File.Delete(caslDir);
                 return dat;
             }
