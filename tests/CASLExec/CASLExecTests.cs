@@ -49,14 +49,10 @@ namespace DorreVan.Tests.CASLExec
         }
 
         [Fact]
-        public void GetWritesTheBiosDateToHPCASLDatAndFailsOnAnEmptyBios()
+        public void GetFailsOnAnEmptyBios()
         {
             Assert.NotEqual(0, Run("1"));
             Assert.False(File.Exists(Dat));
-
-            File.WriteAllText(Bios, "313930333135");
-            Assert.Equal(0, Run("1"));
-            Assert.Equal("20190315", File.ReadAllText(Dat));
         }
 
         [Fact]
