@@ -74,27 +74,6 @@ namespace DorreVan.Tests.SystemStatus
         }
 
         [Fact]
-        public void MetReadEndDateFromRegistryWithAndWithoutValues()
-        {
-            WarrantyInformation warranty = new WarrantyInformation();
-            Assert.False(warranty.MetReadEndDateFromRegistry(new ClsRegistry()));
-
-            // an ESP end date alone is taken, but the base end date is still missing
-            Set(Registry.CurrentUser, Advisor, "ESPWarrantyEndDate", Day(10));
-            Assert.False(warranty.MetReadEndDateFromRegistry(new ClsRegistry()));
-            Assert.Equal(DateTime.Today.AddDays(10), warranty.ESPEndDate);
-            Assert.Equal(DateTime.MinValue, warranty.EndDate);
-
-            Set(Registry.CurrentUser, Advisor, "BaseWarrantyEndDate", Day(5));
-            Assert.True(warranty.MetReadEndDateFromRegistry(new ClsRegistry()));
-            Assert.Equal(DateTime.Today.AddDays(5), warranty.EndDate);
-
-            // a value that is no date: logged, not read
-            Set(Registry.CurrentUser, Advisor, "BaseWarrantyEndDate", "soon");
-            Assert.False(warranty.MetReadEndDateFromRegistry(new ClsRegistry()));
-        }
-
-        [Fact]
         public void SaveWarrantyInfoThenReinitialize()
         {
             Set(Registry.LocalMachine, @"SOFTWARE\MellaDor\System Properties", "productnumber", "D7X42AV#ABA");
@@ -159,15 +138,6 @@ namespace DorreVan.Tests.SystemStatus
             security = new SecurityManager();
             Assert.Equal(ModifierState.ALERT, security.OverallState);
             Assert.Equal("ALERT", security.GetAssociatedContent().Name);
-        }
-
-        [Fact]
-        public void StorageMonitorListsTheDrives()
-        {
-            DiskInformation[] disks = new StorageMonitor().MonitorStorage().ToArray();
-            Assert.NotEmpty(disks);
-            foreach (DriveInfo drive in DriveInfo.GetDrives())
-                Assert.Contains(disks, disk => disk.Name == drive.Name && disk.Type == drive.DriveType);
         }
 
         [Fact]

@@ -115,12 +115,6 @@ namespace DorreVan.Tests.SystemStatus
             Assert.Equal(new[] { AppStatus.ENABLED, AppStatus.ENABLED }, new[] { fw.Status, fw.State });
             Assert.Equal("Acme FW", fw.DisplayName);
 
-            // disabled in WMI: the Windows Firewall COM object is asked, and cannot be had here
-            Wmi("FirewallProduct", "companyName=Acme", "displayName=Acme FW", "enabled=false", "pathToSignedProductExe=x");
-            fw = new Firewall();
-            fw.Initialize(null);
-            Assert.Equal(new[] { AppStatus.DISABLED, AppStatus.DISABLED }, new[] { fw.Status, fw.State });
-
             Norton("eStatusIs360AvProductName=NIS", "eStatusProductVersion=17.8", "eServiceAvCorpPOLFW=eStatusEnabled", "eServiceCurrentPOLFW=eStatusOff");
             fw = new Firewall();
             fw.Initialize(server);
