@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using DorreVan.Common.Messaging.Messages;
 using Xunit;
 
@@ -25,6 +27,36 @@ namespace DorreVan.Tests.Messaging
                 Assert.Equal(type.IsEnum ? typeof(byte) : type, columns[i].DataType);
             }
             Assert.False(names.MoveNext());
+        }
+
+        [Fact]
+        public void ShippedSchemaKeepsDatesTheServerWritesInTheUsersCulture()
+        {
+            // the server stores each DateTime as ToString() and reads it back with Convert.ChangeType, both in the current culture
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                DataSet ds = new DataSet();
+                ds.ReadXmlSchema(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToDoMessages.xsd"));
+                DataRow dr = ds.Tables[0].NewRow();
+                DateTime received = new DateTime(2026, 3, 4, 5, 6, 7);
+                foreach (DataColumn column in ds.Tables[0].Columns)
+                    dr[column] = column.DataType == typeof(DateTime) ? received.ToString() : column.DataType == typeof(string) ? "x" : (object)0;
+                dr[Message.EXPIRESON] = DateTime.MaxValue.ToString();
+                ds.Tables[0].Rows.Add(dr);
+                StringWriter xml = new StringWriter();
+                ds.WriteXml(xml);
+
+                DataSet store = new DataSet();
+                store.ReadXmlSchema(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToDoMessages.xsd"));
+                store.ReadXml(new StringReader(xml.ToString()));
+                Assert.Equal(received, Convert.ChangeType(store.Tables[0].Rows[0][Message.RECEIVEDON].ToString(), typeof(DateTime)));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
