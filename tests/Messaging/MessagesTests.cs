@@ -35,10 +35,11 @@ namespace DorreVan.Tests.Messaging
             // the server stores each DateTime as ToString() and reads it back with Convert.ChangeType, both in the current culture
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToDoMessages.xsd");
             try
             {
                 DataSet ds = new DataSet();
-                ds.ReadXmlSchema(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToDoMessages.xsd"));
+                ds.ReadXmlSchema(schema);
                 DataRow dr = ds.Tables[0].NewRow();
                 DateTime received = new DateTime(2026, 3, 4, 5, 6, 7);
                 foreach (DataColumn column in ds.Tables[0].Columns)
@@ -49,7 +50,7 @@ namespace DorreVan.Tests.Messaging
                 ds.WriteXml(xml);
 
                 DataSet store = new DataSet();
-                store.ReadXmlSchema(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToDoMessages.xsd"));
+                store.ReadXmlSchema(schema);
                 store.ReadXml(new StringReader(xml.ToString()));
                 Assert.Equal(received, Convert.ChangeType(store.Tables[0].Rows[0][Message.RECEIVEDON].ToString(), typeof(DateTime)));
             }
