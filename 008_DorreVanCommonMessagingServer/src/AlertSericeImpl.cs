@@ -79,7 +79,11 @@ namespace DorreVan.Common.Messaging.Server
                  * exception to the remote call instead of handling 
                  * the exception 
                  */
-                Log.HandleException(ex, "Propagate Policy");
+                bool result = Log.HandleException(ex, "Propagate Policy");
+                if (result == true)
+                {
+                    throw new ASConnectionException(ex);
+                }
             }
         }
 
@@ -785,7 +789,7 @@ namespace DorreVan.Common.Messaging.Server
                     strPropName = (String)i.Current;
 
                     PropRefType = Message.getPropertyType(strPropName);
-                    PropData = dr[strPropName].ToString();
+                    PropData = dr.IsNull(strPropName) ? null : dr[strPropName].ToString();
 
                     if (PropData != null)
                     {
@@ -1155,7 +1159,7 @@ namespace DorreVan.Common.Messaging.Server
             DataSet ds = GetDataSetForStoreName(inTableName);
             try
             {
-                Monitor.Enter(this);
+                Monitor.Enter(SHARED_ACCESS);
                 String CondCluster = "";
 
                 DataRow[] drs = ds.Tables[TODO_TABLE_NUMBER].Select(CondCluster,
@@ -1177,7 +1181,7 @@ namespace DorreVan.Common.Messaging.Server
             }
             finally
             {
-                Monitor.Exit(this);
+                Monitor.Exit(SHARED_ACCESS);
             }
             return minExpireOnDate;
         }
@@ -1190,8 +1194,8 @@ namespace DorreVan.Common.Messaging.Server
             DataSet ds = GetDataSetForStoreName(inTableName);
             try
             {
-                Monitor.Enter(this);
-                String CondCluster = "";
+                Monitor.Enter(SHARED_ACCESS);
+                String CondCluster = Message.REMAININGALERTS + ">0";
 
                 DataRow[] drs = ds.Tables[TODO_TABLE_NUMBER].Select(CondCluster,
                     Message.NEXTALERTTIME + " ASC");
@@ -1212,7 +1216,7 @@ namespace DorreVan.Common.Messaging.Server
             }
             finally
             {
-                Monitor.Exit(this);
+                Monitor.Exit(SHARED_ACCESS);
             }
             return minNextAlert;
         }

@@ -41,7 +41,7 @@ namespace DorreVan.Common.Messaging.Server
 		/// </summary>
 		public static void ShutDown(string GUID)
 		{
-			if(ID_NEED_SHUTDOWN.Equals(GUID))
+			if(ID_NEED_SHUTDOWN.Equals(GUID) && m_AlertSvcImpl != null)
 			{
 				m_AlertSvcImpl.ShutDown();
 			}

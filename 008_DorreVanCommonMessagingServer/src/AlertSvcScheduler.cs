@@ -47,7 +47,7 @@ namespace DorreVan.Common.Messaging.Server
 
 
 		/// <summary>
-		/// Query the minimum next alert date in thd database
+		/// Query the minimum next alert date of the messages with alerts remaining in thd database
 		/// </summary>
 		DateTime GetMinNextAlertDate();
 
@@ -190,7 +190,8 @@ namespace DorreVan.Common.Messaging.Server
 					}
 					else
 					{						
-                        System.Threading.Monitor.Exit(m_sharedLock);                       
+                        if (System.Threading.Monitor.IsEntered(m_sharedLock))
+                            System.Threading.Monitor.Exit(m_sharedLock);                       
 						m_warningCallback(this, new ASSchedulerException(ex));	
 					}
 				}
@@ -198,7 +199,8 @@ namespace DorreVan.Common.Messaging.Server
 				{
 					try
 					{
-						System.Threading.Monitor.Exit(m_sharedLock);
+						if (System.Threading.Monitor.IsEntered(m_sharedLock))
+							System.Threading.Monitor.Exit(m_sharedLock);
 					}
 					catch (Exception ex)
 					{

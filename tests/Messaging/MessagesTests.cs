@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using DorreVan.Common.Messaging.Messages;
+using DorreVan.Common.Messaging.Server;
 using Xunit;
 
 namespace DorreVan.Tests.Messaging
@@ -99,6 +100,13 @@ namespace DorreVan.Tests.Messaging
             Assert.False(filter.DoesMessageMatchFilter(msg, EventType.ms_Delete, Enum_Store.Archive));
             msg.ActionType = "HPSUCMD";
             Assert.False(filter.DoesMessageMatchFilter(msg, EventType.ms_Delete, Enum_Store.ToDo));
+        }
+
+        [Fact]
+        public void AlertServiceShutsDownBeforeItWasCreated()
+        {
+            // the shutdown id of AlertServiceManager, given before any GetAlertService
+            AlertServiceManager.ShutDown("0C1D28D1-BB8C-46e9-BC0E-BA17C284E399");
         }
 
         [Fact]
