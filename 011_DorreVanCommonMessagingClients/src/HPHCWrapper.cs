@@ -326,7 +326,7 @@ namespace DorreVan.Common.Messaging.Clients
             Message criticalMsg = null;
             Message recMsg = null;
             Message coolMsg = null;
-            foreach (Message msg in activeMsgList)
+            foreach (Message msg in activeMsgList ?? new MessageList())
             {
                 if (eSeverity.Critical == msg.Severity)
                 {
@@ -697,14 +697,14 @@ namespace DorreVan.Common.Messaging.Clients
                     {
                         if ((msg.Severity == eSeverity.Attention))
                         {
-                            objASL.saveIgnoredIssue(issue.Guid, ExpirationDate.ToString("MM/dd/yyyy"));
+                            objASL.saveIgnoredIssue(issue.Guid, ExpirationDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
                         }
                     }
                     else
                     {
                         if ((msg.Severity == eSeverity.Minor))
                         {
-                            objASL.saveIgnoredIssue(issue.Guid, ExpirationDate.ToString("MM/dd/yyyy"));
+                            objASL.saveIgnoredIssue(issue.Guid, ExpirationDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
                         }                        
                     }
                 }

@@ -28,7 +28,7 @@ namespace DorreVan.Common.Messaging.Clients
         private System.IO.FileSystemWatcher m_Watch = null;
         private MessageAlert m_CallBack = null;
 		private string m_Path = null;
-        private string m_ContentsFile = null;
+        private string m_ContentsFile = "Contents.dat";
 		
         // Default Constructor
         public HPSUWrapper()
@@ -75,6 +75,7 @@ namespace DorreVan.Common.Messaging.Clients
             {
                 Log.Info("Disabling IXVEVO advisor +  IXVEVO updates channel");
                 Log.Error("HPU is not installed or 5.x verison of HPU is installed so disabling DorreVan + HPU channel");
+                return;
             }
 
             // Register HPSU Command Action
@@ -151,6 +152,8 @@ namespace DorreVan.Common.Messaging.Clients
 
             // Get all Packages
             ContentCollection Collection = ReadHPSUMsg();
+            if (Collection == null)
+                return;
             String PackageIDsToBeRemoved = String.Empty;
             int NumBeingRemoved = 0;
             for (int Index = 1; Index <= Collection.Count;Index++)
@@ -204,10 +207,14 @@ namespace DorreVan.Common.Messaging.Clients
         public override void Execute(Object parameter)
         {
             Monitor.Enter(SHARED_LOCK);
-
-            CreateHpsuUpdateFile(parameter);
-
-            Monitor.Exit(SHARED_LOCK);
+            try
+            {
+                CreateHpsuUpdateFile(parameter);
+            }
+            finally
+            {
+                Monitor.Exit(SHARED_LOCK);
+            }
         }
 
         void m_AlertService_MessageEvent(EventType Event, MessageList msg)
@@ -342,10 +349,14 @@ namespace DorreVan.Common.Messaging.Clients
         private void OnFileChanged(Object source, FileSystemEventArgs e)
         {
             Monitor.Enter(SHARED_LOCK);
-
-            SynchMessages();
-
-            Monitor.Exit(SHARED_LOCK);
+            try
+            {
+                SynchMessages();
+            }
+            finally
+            {
+                Monitor.Exit(SHARED_LOCK);
+            }
         }
 
         public void stop()
@@ -354,7 +365,7 @@ namespace DorreVan.Common.Messaging.Clients
             try
             {
                 RegistryKey rKey = GetHpsuRegistryKey();
-                if (rKey != null)
+                if (rKey != null && sender != null)
                 {
                     rKey.SetValue("SuppressNotify", (int) 0);
                     rKey.SetValue("notify", (int)0);
@@ -367,6 +378,8 @@ namespace DorreVan.Common.Messaging.Clients
             }
 
             // Close all other things.
+            if (m_Watch != null)
+                m_Watch.Dispose();
             m_Watch = null;
         }
     }
