@@ -5,7 +5,6 @@
 //   <HC_ACheck ScanDate="05/01/2024" Status="Good|Fair|Poor|Invalid">
 //     <ISSUE GUID="{...}" Severity="Critical|Recommended|..." Solution="program" Check="program" Ignored="MM/dd/yyyy" />
 //   </HC_ACheck>
-// Ignored is written by the caller as ToString("MM/dd/yyyy"), so '/' is the current culture's date separator.
 // The Health Check program is the value HPTCA of that HPActiveSupport key. The service counts as
 // started when the LOGS folder exists.
 using System;
@@ -109,7 +108,7 @@ namespace HP.ActiveSupportLibrary
                 foreach (XmlElement issue in root.SelectNodes("ISSUE"))
                 {
                     string ignored = issue.GetAttribute("Ignored");
-                    if (ignored.Length > 0 && DateTime.ParseExact(ignored, "MM/dd/yyyy", CultureInfo.CurrentCulture) > DateTime.Today)
+                    if (ignored.Length > 0 && DateTime.ParseExact(ignored, "MM/dd/yyyy", CultureInfo.InvariantCulture) > DateTime.Today)
                     {
                         continue;
                     }
@@ -146,7 +145,7 @@ namespace HP.ActiveSupportLibrary
         }
 
         /// <summary>
-        /// Ignores the issue until the date (MM/dd/yyyy in the current culture).
+        /// Ignores the issue until the date (MM/dd/yyyy).
         /// </summary>
         public void saveIgnoredIssue(string guid, string date)
         {
