@@ -63,7 +63,7 @@ namespace AdvisorUpgrade
             try
             {
                 builder = new StringBuilder();
-                builder.AppendLine("Application Exception -" + DateTime.Now.ToLongDateString());
+                builder.AppendLine("Application Exception -" + DateTime.Now.ToString());
                 builder.AppendLine("Method Name : " + methodname + " ");
                 builder.AppendLine("Exception Message : " + ex.Message);
                 builder.AppendLine(ex.Source);

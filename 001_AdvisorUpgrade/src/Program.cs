@@ -566,9 +566,30 @@ namespace AdvisorUpgrade
                         LogHelper.Log(ex, "CleanRemainingFiles");
                     }
                 }
+
+                foreach (var file in Directory.GetFiles(path))
+                {
+                    try
+                    {
+                        File.Delete(file);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.Log(ex, "CleanRemainingFiles");
+                    }
+                }
+
+                try
+                {
+                    Directory.Delete(path);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Log(ex, "CleanRemainingFiles");
+                }
             }
 
-            return 0;
+            return Directory.Exists(path) ? -1 : 0;
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Globalization;
@@ -83,6 +84,23 @@ namespace DorreVan.Tests.AdvisorUpgrade
                 Assert.Null(run.GetValue("DorreVan"));
             using (RegistryKey feeds = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\MellaDor\Feeds"))
                 Assert.Equal(new[] { "98" }, feeds.GetValueNames());
+        }
+
+        [Fact]
+        public void RemoveFailsWhenAFileOfTheInstallFolderStays()
+        {
+            string locked = Path.Combine(dir, "install", "bin", "Advisor.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(locked));
+            File.WriteAllText(locked, "x");
+            Process.Start("chattr", "+i \"" + locked + "\"").WaitForExit();   // cannot be deleted, as a file in use on Windows
+            try
+            {
+                Assert.Equal(-1, Main("remove", Path.Combine(dir, "install"), @"SOFTWARE\MellaDor\Feeds"));
+            }
+            finally
+            {
+                Process.Start("chattr", "-i \"" + locked + "\"").WaitForExit();
+            }
         }
 
         [Fact]
