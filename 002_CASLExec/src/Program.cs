@@ -242,6 +242,11 @@ namespace CASLExec
                 }
             }
             catch { }
+            finally
+            {
+                if (sw != null)
+                    sw.Close();
+            }
         }
 
         private static void markCASLInvalid()
