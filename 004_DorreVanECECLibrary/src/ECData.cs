@@ -1204,7 +1204,8 @@ namespace DorreVan.EC.ECLibrary
                     {
                         if (!systemcomponent.ToString().Equals(String.Empty))
                         {
-                            if (Int32.Parse(systemcomponent.ToString()) != 0)
+                            Int32 temp = 0;
+                            if (Int32.TryParse(systemcomponent.ToString(), out temp) && temp != 0)
                             {
                                 Log.Debug(String.Format("ARP skipping '{0}', SystemComponent", wuk));
                                 removeARP(wuk);
@@ -1215,7 +1216,8 @@ namespace DorreVan.EC.ECLibrary
                     Object noremove = uninstall.GetValue("NoRemove");
                     if (noremove != null)
                     {
-                        if (Int32.Parse(noremove.ToString()) != 0)
+                        Int32 temp = 0;
+                        if (Int32.TryParse(noremove.ToString(), out temp) && temp != 0)
                         {
                             Log.Debug(String.Format("ARP skipping '{0}', NoRemove", wuk));
                             removeARP(wuk);
@@ -1272,9 +1274,10 @@ namespace DorreVan.EC.ECLibrary
                     }
 
                     Object estsize = uninstall.GetValue("EstimatedSize");
-                    if (null != estsize)
+                    Int32 size = 0;
+                    if (null != estsize && Int32.TryParse(estsize.ToString(), out size))
                     {
-                        experience.Size = Int32.Parse(estsize.ToString());
+                        experience.Size = size;
                     }
 
 
@@ -1859,7 +1862,11 @@ namespace DorreVan.EC.ECLibrary
                     {
                         if (name.Equals(feed.ChildNodes[i].Name))
                         {
-                            return readRSSItemAttribValue(feed.ChildNodes[i], attrib);
+                            String value = readRSSItemAttribValue(feed.ChildNodes[i], attrib);
+                            if (null != value)
+                            {
+                                return value;
+                            }
                         }
                     }
                 }
@@ -2898,7 +2905,7 @@ namespace DorreVan.EC.ECLibrary
             {
                 try
                 {
-                    ECUtil.String2DateTime(anotherString);
+                    expires = ECUtil.String2DateTime(anotherString);
                 }
                 catch (Exception e)
                 {
@@ -2908,6 +2915,12 @@ namespace DorreVan.EC.ECLibrary
                     {
                         throw;
                     }
+                    return;
+                }
+
+                if (ECUtil.Now().CompareTo(expires) > 0)
+                {
+                    Log.Debug(String.Format("Filtering '{0}', after expireDate '{1}'", isEnabled, anotherString));
                     return;
                 }
             }
@@ -3229,6 +3242,7 @@ namespace DorreVan.EC.ECLibrary
             {
                 MemoryStream memorystream = new MemoryStream();
                 icon.Save(memorystream);
+                memorystream.Position = 0;
                 BitmapImage ret = new BitmapImage();
                 ret.BeginInit();
                 ret.StreamSource = memorystream;

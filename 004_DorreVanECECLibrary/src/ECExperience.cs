@@ -414,7 +414,7 @@ namespace DorreVan.EC.ECLibrary
             }
             else
             {
-                action.Parent = this;
+                action.Parent = null;
                 actions.Remove(action);
             }
         }

@@ -97,7 +97,6 @@ namespace DorreVan.EC.ECLibrary
 						DorreVan.Common.Utility.Logging.Log.Info("Cannot create EC Gadget regkey: " + ECConstants.GadgetRegPath + " throwing ApplicationException...");
 						throw new ApplicationException("Cannot create EC Gadget regkey: " + ECConstants.GadgetRegPath);
 					}
-					return;
 				}
 
 				// Delete all the values whose names are entirely lower case.

@@ -67,6 +67,10 @@ namespace DorreVan.EC.ECLibrary
 		public ECInternalDataPersistence(ECInternalData internalData)
         {
             xmlDataURL = ECConstants.default_ECInternalDataURL;
+
+			// verify xml file stored in deserarated directory and create directory if doesn't exists.
+			VerifyDataDirectory();
+
             if (internalData == null)
             {
                 internalData = new ECInternalData();

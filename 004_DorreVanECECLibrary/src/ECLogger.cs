@@ -244,6 +244,13 @@ namespace DorreVan.EC.ECLibrary
 				System.Console.WriteLine("Exception: " + ex.Message);
 				System.Console.WriteLine(message);
 			}
+			finally
+			{
+				if (write != null)
+					write.Close();
+				if (f != null)
+					f.Close();
+			}
         }
         
         //

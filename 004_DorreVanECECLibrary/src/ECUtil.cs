@@ -77,7 +77,7 @@ namespace DorreVan.EC.ECLibrary
         {
           try
           {
-            if (ECConstants.MaxCachedDataAge < File.GetLastWriteTime(fn) - File.GetCreationTime(fn))
+            if (ECConstants.MaxCachedDataAge < DateTime.Now - File.GetLastWriteTime(fn))
             {
               File.Delete(fn);
             }
@@ -306,6 +306,7 @@ namespace DorreVan.EC.ECLibrary
           {
             rh[pkgName] = pkgIcon;
           }
+          productRk.Close();
         }
         productsRk.Close();
       }
@@ -537,7 +538,7 @@ namespace DorreVan.EC.ECLibrary
                          "yyyy-MM-dd'T'HH.mm.ss.FFFz"         // like iso8601 with timezone
                          };
 
-      DateTime rv = Now();
+      DateTime rv = DateTime.Now;
       try
       {
         rv = DateTime.ParseExact(s.Replace("Z", "+00:00"), formats, 
