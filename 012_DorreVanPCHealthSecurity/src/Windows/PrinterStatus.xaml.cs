@@ -40,7 +40,7 @@ namespace DorreVan.PCHealthSecurity.Windows
         private void collection_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             HPPrinters collection = printerListBox.ItemsSource as HPPrinters;
-            if (e.PropertyName == "ReadyToBind")
+            if (collection != null && e.PropertyName == "ReadyToBind")
             {
                 if(!collection.ReadyToBind)
                 {                

@@ -394,7 +394,10 @@ namespace DorreVan.PCHealthSecurity.Windows
             NoRootDirectoryDriveListBox.Items.Filter = new Predicate<object>(_dtf.IsTypeNoRootDirectory);
 
             DriveListStackPanel.RemoveHandler(ListBox.SelectionChangedEvent, new SelectionChangedEventHandler(OnSelectionChanged));
-            _diskInfo.CollectionChanged -= new NotifyCollectionChangedEventHandler(_diskInfo_CollectionChanged);
+            if (_diskInfo != null)
+            {
+                _diskInfo.CollectionChanged -= new NotifyCollectionChangedEventHandler(_diskInfo_CollectionChanged);
+            }
             _diskInfo = null;
         }
 

@@ -269,6 +269,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                 finally
                 {
                     objClsRegistry.MetCloseKey(objreg);
+                    objClsRegistry.MetCloseKey(envelopeRegistryKey);
                 }
 
          
@@ -313,6 +314,7 @@ namespace DorreVan.PCHealthSecurity.Windows
             finally
             {
                 objClsRegistry.MetCloseKey(objreg);
+                objClsRegistry.MetCloseKey(envelopeRegistryKey);
             }
 
 
@@ -343,10 +345,10 @@ namespace DorreVan.PCHealthSecurity.Windows
             }
 
             //Funtion to entitle data which is stored in _warranty varibale
-            DoEntitlement();
+            bool blnEntitled = DoEntitlement();
 
-            //Close the Window Now.
-            objMBPanel.CaptureButtonResult(AdvisorMessageBoxResult.Yes);
+            //Close the Window Now: Yes only when the entitlement was stored.
+            objMBPanel.CaptureButtonResult(blnEntitled ? AdvisorMessageBoxResult.Yes : AdvisorMessageBoxResult.None);
 
         }
 
@@ -872,8 +874,7 @@ namespace DorreVan.PCHealthSecurity.Windows
                 //Special case for GARRIRA where the GARRIRA registery key is found and the key value is 2 (always)
                 if (Common.Utility.Utilities.GARRIRAWarrantyAlways)
                 {
-                    DoEntitlement();
-                   blnProceed = true;
+                    blnProceed = DoEntitlement();
                 }
                     //Check if the flag is not 1 (never) so the user will be prompted incase 0 (Ask)
                 else if (_warranty.BlnPII)
