@@ -67,7 +67,7 @@ namespace DorreVan.Common.SystemStatus
             }
             internal set
             {
-                if (m_net == null) NetworkState = NetworkState.NOT_CONNECTED;  // this is unknown
+                if (value == null) NetworkState = NetworkState.NOT_CONNECTED;  // this is unknown
                 if (m_net == value) return;
                 m_net = value;
                 NotifyPropertyChanged("NetworkInterface");
@@ -152,6 +152,7 @@ namespace DorreVan.Common.SystemStatus
             get { return m_metrics; }
             set {
                 if (m_metrics == value) return;
+                if (m_metrics != null) m_metrics.PropertyChanged -= new PropertyChangedEventHandler(MetricsPropChanged);
                 m_metrics = value;
                 m_metrics.PropertyChanged += new PropertyChangedEventHandler(MetricsPropChanged);
             }

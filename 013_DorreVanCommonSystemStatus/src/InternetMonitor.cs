@@ -181,7 +181,7 @@ namespace DorreVan.Common.SystemStatus
         {
             if (mode == MonitoringMode.Off) return;
 
-            if (m_conn == null || m_conn.PerformanceMetrics == null && m_conn.Connected)
+            if (m_conn == null || m_conn.PerformanceMetrics == null)
                 return;
 
             m_conn.PerformanceMetrics.RunPings();
@@ -366,6 +366,9 @@ namespace DorreVan.Common.SystemStatus
         public void SetMode(MonitoringMode _mode)
         {
             mode = _mode;
+            // the timers start with the monitoring (GetMonitoredPrimaryConnection)
+            if (m_pingTimer == null)
+                return;
             switch (mode)
             {
                 case MonitoringMode.Off:

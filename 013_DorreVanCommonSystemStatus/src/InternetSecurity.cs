@@ -368,6 +368,9 @@ namespace DorreVan.Common.SystemStatus
                 launchParams.Add((int)IS_STATUS_COMMANDS.ISCM_LaunchN360Product);
                 launchParams.Add(SYMANTECGUID);
 
+                SetSecurityStatus(AppStatus.ENABLED, true);
+                SetSecurityState(AppStatus.ENABLED, true);
+
                 // LegacyStatus command gives the security status of N360 AV and Firewall
                 retVal = GetSymantecProperty(symantecServer,
                                 IS_STATUS_COMMANDS.ISCM_GetLegacyStatus, out symantecStatus);

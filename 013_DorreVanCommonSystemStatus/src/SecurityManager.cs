@@ -31,9 +31,19 @@ namespace DorreVan.Common.SystemStatus
             InternetSecurity = new InternetSecurity();
             Firewall = new Firewall();
             WindowsAutoUpdate = new WindowsAutoUpdate();
+            HPInternetSecurityStatus symantecServer = null;
             try
             {
-                HPInternetSecurityStatus symantecServer = new HPInternetSecurityStatus();
+                symantecServer = new HPInternetSecurityStatus();
+            }
+            catch (Exception ex)
+            {
+                // no status server: the applications fall back on WMI
+                if (Log.HandleException(ex, GetType()))
+                    throw;
+            }
+            try
+            {
                 AntiVirus.Initialize(symantecServer);
                 InternetSecurity.Initialize(symantecServer);
                 Firewall.Initialize(symantecServer);

@@ -234,59 +234,66 @@ namespace DorreVan.Common.SystemStatus
                     return false;
                 }
             }
-            firewallScope.Connect();
+            try
+            {
+                firewallScope.Connect();
 
-            ManagementPath firewallPath = new ManagementPath("FirewallProduct");
+                ManagementPath firewallPath = new ManagementPath("FirewallProduct");
 
-            ManagementClass firewallMgmtClass = new ManagementClass(firewallScope, firewallPath, null);
+                ManagementClass firewallMgmtClass = new ManagementClass(firewallScope, firewallPath, null);
 
-            if (firewallMgmtClass == null)
+                if (firewallMgmtClass == null)
+                {
+                    return false;
+                }
+
+                ManagementObjectCollection firewallCollection = firewallMgmtClass.GetInstances();
+
+                if ((firewallCollection == null) || (firewallCollection.Count == 0))
+                {
+                    return false;
+                }
+
+                bool enabled = false;
+
+                foreach (ManagementObject o in firewallCollection)
+                {
+                    enabled = false;
+                    Provider = o.Properties["companyName"].Value.ToString();
+                    DisplayName = o.Properties["displayName"].Value.ToString();
+
+                    LaunchAppParam = new List<string>(1);
+                    LaunchApp = ActionManager.GetActionHandler("exe");
+                    try
+                    {
+                        ((List<string>)LaunchAppParam).Add((string)o.Properties["pathToSignedProductExe"].Value);
+                    }
+                    catch
+                    {
+                        ;
+                    }
+
+                    enabled = (bool)o.Properties["enabled"].Value;
+                    if (enabled)
+                    {
+                        Status = AppStatus.ENABLED;
+                        State = AppStatus.ENABLED;
+                    }
+                    else
+                    {
+                        Status = AppStatus.DISABLED;
+                        State = AppStatus.DISABLED;
+                    }
+
+                    if (AppStatus.ENABLED == Status)
+                    {
+                        return true;
+                    }
+                }
+            }
+            catch //NotSupported, InvalidQuery, Not Installed exceptions from WMI class
             {
                 return false;
-            }
-
-            ManagementObjectCollection firewallCollection = firewallMgmtClass.GetInstances();
-
-            if ((firewallCollection == null) || (firewallCollection.Count == 0))
-            {
-                return false;
-            }
-
-            bool enabled = false;
-
-            foreach (ManagementObject o in firewallCollection)
-            {
-                enabled = false;
-                Provider = o.Properties["companyName"].Value.ToString();
-                DisplayName = o.Properties["displayName"].Value.ToString();
-
-                LaunchAppParam = new List<string>(1);
-                LaunchApp = ActionManager.GetActionHandler("exe");
-                try
-                {
-                    ((List<string>)LaunchAppParam).Add((string)o.Properties["pathToSignedProductExe"].Value);
-                }
-                catch
-                {
-                    ;
-                }
-
-                enabled = (bool)o.Properties["enabled"].Value;
-                if (enabled)
-                {
-                    Status = AppStatus.ENABLED;
-                    State = AppStatus.ENABLED;
-                }
-                else
-                {
-                    Status = AppStatus.DISABLED;
-                    State = AppStatus.DISABLED;
-                }
-
-                if (AppStatus.ENABLED == Status)
-                {
-                    return true;
-                }
             }
 
             return false;

@@ -30,5 +30,13 @@ namespace DorreVan.Tests.SystemStatus
             Assert.Equal(NetworkState.BROAD_BAD, conn.NetworkState);
             Assert.Equal(ModifierState.ALERT, conn.ModifierState);
         }
+
+        [Fact]
+        public void SetModeBeforeMonitoringStarts()
+        {
+            InternetMonitor monitor = new InternetMonitor();
+            monitor.SetMode(MonitoringMode.Interactive);
+            Assert.Equal(MonitoringMode.Interactive, monitor.GetCurrentMode());
+        }
     }
 }

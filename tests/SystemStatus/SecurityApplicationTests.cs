@@ -126,6 +126,12 @@ namespace DorreVan.Tests.SystemStatus
             fw = new Firewall();
             fw.Initialize(server);
             Assert.Equal("Acme", fw.Provider);
+
+            // no root\SecurityCenter: the COM Windows Firewall's status, none here
+            File.WriteAllText(Path.Combine(dir, "wmi.xml"), "<wmi />");
+            fw = new Firewall();
+            fw.Initialize(null);
+            Assert.Equal(new[] { AppStatus.DISABLED, AppStatus.DISABLED }, new[] { fw.Status, fw.State });
         }
 
         [Fact]
@@ -143,6 +149,12 @@ namespace DorreVan.Tests.SystemStatus
             security = new InternetSecurity();
             security.Initialize(server);
             Assert.Equal(new[] { AppStatus.DISABLED, AppStatus.DISABLED }, new[] { security.Status, security.State });
+
+            // Norton 360's legacy status: an error while protection is on
+            Norton("eStatusIs360AvProductRelease=5.0", "ISCM_GetLegacyStatus=ISSC_ErrorProtectionEnabled");
+            security = new InternetSecurity();
+            security.Initialize(server);
+            Assert.Equal(new[] { AppStatus.ATTENTION, AppStatus.ATTENTION }, new[] { security.Status, security.State });
 
             Wmi("AntiSpywareProduct", "companyName=Microsoft", "displayName=Windows Defender", "productEnabled=true", "productUptoDate=true", "versionNumber=1.1", "pathToSignedProductExe=");
             security = new InternetSecurity();
