@@ -605,6 +605,12 @@ namespace BRIVAZA
 
                 int msgBodyEndIdx = replyMsg.IndexOf("</MessageBody>");
 
+                if (msgBodyStartIdx < 0 || msgBodyEndIdx < msgBodyStartIdx)
+                {
+                    errorCode = DATA_ERROR;
+                    return true;
+                }
+
                 replyMsg = replyMsg.Substring(msgBodyStartIdx, (msgBodyEndIdx - msgBodyStartIdx));
 
 

@@ -441,7 +441,7 @@ namespace BRIVAZA
                 string contractActiveFlag_temp = node.InnerText;
                 this.contractActiveFlag.Add(contractActiveFlag_temp.ToUpper());
             }
-            string temp = contractActiveFlag[0];
+            string temp = contractActiveFlag.Count > 0 ? contractActiveFlag[0] : "";
             if (temp.ToUpper().Equals("TRUE")) // Contract is active we try and retrieve some contract information
             {
                 nl = msgDoc.SelectNodes(contractPath + "SvcAgreementID");

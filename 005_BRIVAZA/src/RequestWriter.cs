@@ -70,7 +70,7 @@ namespace BRIVAZA
         {
             get
             {
-                return DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+                return DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz");
             }
         }
 
@@ -94,14 +94,15 @@ namespace BRIVAZA
 
             this.sURL = p["url"];
 
-            String pn = p["productNo"];
+            String pn;
+            p.TryGetValue("productNo", out pn);
             if (pn != null)
             {
                 productNo = pn;
             }
 
-            username = p["username"];
-            password = p["password"];
+            p.TryGetValue("username", out username);
+            p.TryGetValue("password", out password);
 
 
             /* Set username/password to default */
@@ -112,7 +113,7 @@ namespace BRIVAZA
 
             }
 
-            includeServiceNotes = p["includeServiceNotes"];
+            p.TryGetValue("includeServiceNotes", out includeServiceNotes);
             if (includeServiceNotes == null) // Default, we'll be asking for service notes
             {
                 includeServiceNotes = "true";
@@ -206,16 +207,19 @@ namespace BRIVAZA
                     conn.Method = "POST";
                     conn.ContentType = "text/html";
                     BuildReqStream(conn);
-                    HttpWebResponse httpWebResponse = (HttpWebResponse)conn.GetResponse();
-                    System.Text.Encoding enc = System.Text.Encoding.GetEncoding(1252);
+                    using (HttpWebResponse httpWebResponse = (HttpWebResponse)conn.GetResponse())
+                    {
+                        System.Text.Encoding enc = System.Text.Encoding.GetEncoding(1252);
 
-                    StreamReader loResponseStream =
-                      new StreamReader(httpWebResponse.GetResponseStream(), enc);
+                        using (StreamReader loResponseStream =
+                          new StreamReader(httpWebResponse.GetResponseStream(), enc))
+                        {
+                            result = loResponseStream.ReadToEnd();
+                            loResponseStream.Close();
+                        }
 
-                    result = loResponseStream.ReadToEnd();
-                    loResponseStream.Close();
-
-                    httpWebResponse.Close();
+                        httpWebResponse.Close();
+                    }
 
                 }
                 catch (IOException e)

@@ -9,6 +9,11 @@ namespace ESQueryExample
     {
         static void Main(string[] args)
         {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("Usage: ESQueryExample <serial number> [product number] [country code]");
+                return;
+            }
             ESQuery es = new ESQuery(args[0], args.Length > 1 ? args[1] : "", args.Length > 2 ? args[2] : "US", null, null);
             if (es.ErrorCode.Length > 0)
             {

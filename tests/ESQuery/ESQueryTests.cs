@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Net;
+using System.Text;
 using Xunit;
 
 namespace DorreVan.Tests.ESQuery
@@ -41,6 +45,26 @@ namespace DorreVan.Tests.ESQuery
         }
 
         [Fact]
+        public void RequestWithoutTheOptionalEntriesIsSentWithTheDefaults()
+        {
+            Dictionary<string, string> p = new Dictionary<string, string>();
+            p.Add("serialNo", "CND3150ABC");
+            p.Add("countryCd", "US");
+            p.Add("url", ConfigurationManager.AppSettings["ESQueryUrl"]);
+
+            Assert.Contains("<OverallWarrantyStartDate>2013-04-20</OverallWarrantyStartDate>", new BRIVAZA.RequestWriter(p).sendMessage());
+        }
+
+        [Fact]
+        public void ReplyWithoutContractEntitlementIsReadToTheEnd()
+        {
+            BRIVAZA.ReplyReader rr = new BRIVAZA.ReplyReader("<EsReply><CombinedUnitEntitlement><OOS><Product><ProductID>D7X42AV</ProductID>"
+                + "</Product></OOS></CombinedUnitEntitlement></EsReply>", false);
+
+            Assert.Equal("<ServiceNotes></ServiceNotes>", rr.ServiceNotes);
+        }
+
+        [Fact]
         public void UnknownOrMissingSerialGivesAnErrorCode()
         {
             BRIVAZA.ESQuery es = new BRIVAZA.ESQuery("XXX0000000", "D7X42AV", "US", null, null);
@@ -60,6 +84,26 @@ namespace DorreVan.Tests.ESQuery
 
             Assert.Equal("999", es.ErrorCode);
             Assert.StartsWith("Communication error", es.ErrorDesc);
+        }
+
+        [Fact]
+        public void PageWithoutMessageBodyGivesTheDataError()
+        {
+            service.Dispose();
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + new Uri(ConfigurationManager.AppSettings["ESQueryUrl"]).Port + "/");
+                listener.Start();
+                listener.BeginGetContext(result =>
+                {
+                    HttpListenerContext context = listener.EndGetContext(result);
+                    byte[] page = Encoding.UTF8.GetBytes("<html><body>Service unavailable</body></html>");
+                    context.Response.OutputStream.Write(page, 0, page.Length);
+                    context.Response.Close();
+                }, null);
+
+                Assert.Equal("999", new BRIVAZA.ESQuery("CND3150ABC", "D7X42AV", "US", null, null).ErrorCode);
+            }
         }
     }
 }
