@@ -30,7 +30,7 @@ namespace BRIVAZA
 
         public GARRIRADate(bool isRegEntry)
         {
-            this.isReg = true;
+            this.isReg = isRegEntry;
         }
 
         public String FileLocation

@@ -56,9 +56,11 @@ namespace BRIVAZA
             try {
                 mounted = this.MountRecoveryVolume(mountpoint);
                 if (mounted) {
-                    file = new StreamWriter(mountpoint + @"HP_WSD.dat");
-                    file.Write(date);
-                    file.Close();
+                    using (file = new StreamWriter(mountpoint + @"HP_WSD.dat"))
+                    {
+                        file.Write(date);
+                        file.Close();
+                    }
                 }
             }
             finally {
@@ -80,10 +82,12 @@ namespace BRIVAZA
                 mounted = this.MountRecoveryVolume(mountpoint);
                 if (mounted && File.Exists(mountpoint + @"HP_WSD.dat"))
                 {
-                    file = new StreamReader(mountpoint + @"HP_WSD.dat",System.Text.Encoding.Default);
-                    string date = file.ReadToEnd();
-                    file.Close();
-                    return date;
+                    using (file = new StreamReader(mountpoint + @"HP_WSD.dat",System.Text.Encoding.Default))
+                    {
+                        string date = file.ReadToEnd();
+                        file.Close();
+                        return date;
+                    }
                 }
             }
             finally

@@ -66,14 +66,14 @@ namespace BRIVAZA
 
                 //if test
                 //**************************************************
-                if (args.Length > 0 && testCustomNums(args[0]))
+                if (args.Length > 2 && testCustomNums(args[0]))
                 {
                     warranty.SerialNumber = args[1];
                     warranty.ProductNumber = args[2];
                     warranty.Arg = "-u";
                 }
 
-                if (test())
+                if (test() && args.Length > 1 && !countryArgSet)
                 {
                     addToLog("Begin test mode");
                     string testFilePath = args[1];
@@ -757,7 +757,7 @@ namespace BRIVAZA
 
                     foreach (string culturePattern in getHPSupportedISOs())
                     {
-                        if (culture.TwoLetterISOLanguageName.ToLowerInvariant() == culturePattern.ToLower())
+                        if (culture.Name.EndsWith("-" + culturePattern, StringComparison.OrdinalIgnoreCase))
                         {
                             IsSupported = true;
                             break;

@@ -479,9 +479,12 @@ namespace BRIVAZA
                         MountDrives md = new MountDrives(extractMountFolder(fileLocation));
                         md.WriteFile(date);
                     }
-                    fs = new StreamWriter(fileLocation);
-                    fs.Write(date);
-                    fs.Close();
+                    else
+                    {
+                        fs = new StreamWriter(fileLocation);
+                        fs.Write(date);
+                        fs.Close();
+                    }
                 }
             }
             catch { }

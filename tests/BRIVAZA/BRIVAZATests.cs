@@ -45,7 +45,7 @@ namespace DorreVan.Tests.Brivaza
         readonly string dir = Path.Combine(Path.GetTempPath(), "brivaza-" + Guid.NewGuid().ToString("N"));
         readonly int port;
         readonly EntitlementService.Server service;
-        string serial = "CND3150ABC", snMfgDate = "0", userChecks = "1", backups = "";
+        string serial = "CND3150ABC", snMfgDate = "0", userChecks = "1", backups = "", config = Config, exe = Exe;
 
         public BRIVAZATests()
         {
@@ -129,12 +129,12 @@ namespace DorreVan.Tests.Brivaza
         int Run(params string[] args)
         {
             File.WriteAllText(Path.Combine(dir, "wmi.xml"), String.Format(Wmi, serial));
-            File.WriteAllText(Path.Combine(dir, "config.xml"), String.Format(Config, snMfgDate, userChecks, backups));
-            ProcessStartInfo psi = new ProcessStartInfo(Exe, String.Join(" ", args));
+            File.WriteAllText(Path.Combine(dir, "config.xml"), String.Format(config, snMfgDate, userChecks, backups));
+            ProcessStartInfo psi = new ProcessStartInfo(exe, String.Join(" ", args));
             psi.UseShellExecute = false;
             psi.WorkingDirectory = dir;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            psi.EnvironmentVariables["MONO_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+            psi.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(exe);
             psi.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "data", "C:");
             psi.EnvironmentVariables["localappdata"] = Path.Combine(dir, "data", "C:");
             psi.EnvironmentVariables["SystemDrive"] = "C:";
@@ -172,6 +172,22 @@ namespace DorreVan.Tests.Brivaza
             // All stores agree now: nothing to repair, nothing logged.
             Assert.Equal(0, Run());
             Assert.Single(Log("Start"));
+        }
+
+        [Fact]
+        public void WithoutTheActiveSupportLibraryAVolumeBackupLeavesTheOtherStoresWritten()
+        {
+            // A copy without HP.ActiveSupportLibrary.dll writes each store itself, the volume's through MountDrives.
+            exe = Path.Combine(dir, "noasl", "BRIVAZA.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(exe));
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                if (!Path.GetFileName(file).StartsWith("HP.ActiveSupportLibrary"))
+                    File.Copy(file, Path.Combine(Path.GetDirectoryName(exe), Path.GetFileName(file)));
+            backups = "<WSDBackup>RECOVERY</WSDBackup>";
+
+            Assert.Equal(0, Run());
+
+            Assert.Equal("20030418", Read(Data(@"Warranty/HP_WSD.dat")));
         }
 
         [Fact]
@@ -310,12 +326,18 @@ namespace DorreVan.Tests.Brivaza
 
             Run("/u", "/country:FR");
             Run("/country:DE", "/u");
+            // Without configuration nor argument: the user's nation (Japan), with BRIVAZA.ini's settings.
+            config = "";
+            File.WriteAllText(Path.Combine(dir, "app", "BRIVAZA.ini"), "Button=1\n");
+            SetValue(Registry.CurrentUser, @"Control Panel\International\Geo", "Nation", "122");
+            Run("/u");
             listener.Close();
 
             lock (requests)
             {
                 Assert.Contains("<IsoCountryCd>FR</IsoCountryCd>", requests.ToString());
                 Assert.Contains("<IsoCountryCd>DE</IsoCountryCd>", requests.ToString());
+                Assert.Contains("<IsoCountryCd>JP</IsoCountryCd>", requests.ToString());
             }
         }
 
