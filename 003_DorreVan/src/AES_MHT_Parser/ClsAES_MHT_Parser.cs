@@ -125,6 +125,7 @@ namespace AES_MHT_Parser
         /// <returns></returns>
         public String metGetAES_URL(string strCC, string strPN, string strSN, string strCSId)
         {
+            strHP_URL = String.Empty;
             if (strCC != string.Empty && strPN != string.Empty)
             {
                 if (strSN == string.Empty && strCSId == string.Empty)
@@ -239,6 +240,8 @@ namespace AES_MHT_Parser
                 string strFile = p_strFilePath;
                 int intLineFinder = 0;
                 int intLoopTrav = 0;
+                intTraversed = new int[25]; // each lookup extracts the headings again, into a table of its own
+                dtAES = dtAES.Clone();
 
                 try
                 {
@@ -363,6 +366,7 @@ namespace AES_MHT_Parser
         {
             try
             {
+                dtAES = dtAES.Clone(); // a table of its own for each lookup
                 allRead = File.ReadAllLines(p_strFilePath);
                 MetFetchEndDates(dtAES, allRead[0], allRead, 0);
             }
@@ -502,7 +506,7 @@ namespace AES_MHT_Parser
                 {
                     if (aRow.ToLower().Contains(breakTag))
                     {
-                        strOut_Append = aRow.Remove(aRow.IndexOf(breakTag), 4);
+                        strOut_Append = aRow.Remove(aRow.ToLower().IndexOf(breakTag), 4);
 
                         strOut_Append = strOut_Append.Remove(strOut_Append.IndexOf("="), 1);
 
