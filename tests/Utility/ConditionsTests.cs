@@ -62,6 +62,12 @@ namespace DorreVan.Tests.Utility
         }
 
         [Fact]
+        public void MswcWithoutConditionsHoldsTrue()
+        {
+            Assert.True(new ConditionsProcessor().Evaluate("<conditions />", ConditionsProcessor.ConditionsTypeEnum.MSWC));
+        }
+
+        [Fact]
         public void ContentRuleEngineFollowsTheHpsuRunValue()
         {
             Assert.False(ContentRuleEngine.ProcessRule("HPSUInstall"));

@@ -146,7 +146,7 @@ namespace DorreVan.Common.Utility
     /// <returns></returns>
     private System.Xml.XmlDocument LoadConditionsXml()
     {
-      if (conditionsStatement.Length < 0)
+      if (string.IsNullOrEmpty(conditionsStatement))
       {
         Log.Info("No Condition Statement, so throwing Exception...");
         throw new Exception("No Condition Statement");
@@ -368,7 +368,7 @@ namespace DorreVan.Common.Utility
 
     private void MSWCConditions(System.Xml.XmlDocument conditionDocument)
     {
-      bool retVal = false;
+      bool retVal = true;
       try
       {
         System.Xml.XmlNodeList conditionNodes;
