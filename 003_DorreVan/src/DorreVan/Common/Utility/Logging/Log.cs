@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Runtime.CompilerServices;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Practices.EnterpriseLibrary.Logging.Filters;
@@ -265,6 +266,7 @@ namespace DorreVan.Common.Utility.Logging
         /// </summary>
         /// <param name="t"></param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static string GetPolicyForType(Type t)
         {
             if (_cacheException.ContainsKey(t.FullName))
@@ -306,7 +308,7 @@ namespace DorreVan.Common.Utility.Logging
             {
                 Info("No policy is matched for Type:" + FullName + ", returning default policy:" + Log.DefaultPolicy);
                 // might need to warn user in this case, as nothing specified in config file. returning default policy. this might cause to unexpected behavior
-                _cacheException.Add(t.FullName, DefaultPolicy);
+                _cacheException[t.FullName] = DefaultPolicy;
                 return DefaultPolicy;
             }
         }
@@ -317,6 +319,7 @@ namespace DorreVan.Common.Utility.Logging
         /// </summary>
         /// <param name="t">Type</param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static bool CheckLogEnabledForType(Type t)
         {
             if (_cacheLog.ContainsKey(t.FullName))
