@@ -62,13 +62,19 @@ namespace nsRegistry
         SafeHandle sh = (SafeHandle)fi.GetValue(mainkey);
         IntPtr hkmain = sh.DangerousGetHandle();
         IntPtr th;
+        int intResult;
         if (blnAccess64Registry)
         {
-          RegOpenKeyEx(hkmain, subkey, 0, KEY_WOW64_64KEY | KEY_QUERY_VALUE | KEY_SET_VALUE | KEY_CREATE_SUB_KEY, out th);
+          intResult = RegOpenKeyEx(hkmain, subkey, 0, KEY_WOW64_64KEY | KEY_QUERY_VALUE | KEY_SET_VALUE | KEY_CREATE_SUB_KEY, out th);
         }
         else
         {
-          RegOpenKeyEx(hkmain, subkey, 0, KEY_WOW64_32KEY | KEY_QUERY_VALUE | KEY_SET_VALUE | KEY_CREATE_SUB_KEY, out th);
+          intResult = RegOpenKeyEx(hkmain, subkey, 0, KEY_WOW64_32KEY | KEY_QUERY_VALUE | KEY_SET_VALUE | KEY_CREATE_SUB_KEY, out th);
+        }
+        mainkey.Close();
+        if (intResult != 0)
+        {
+          return null;
         }
 
 
@@ -303,12 +309,13 @@ namespace nsRegistry
 
     public bool MetKeyExists(string strKeyPath_p)
     {
-      RegistryKey rKey = MetOpenKey(strKeyPath_p);
+      RegistryKey rKey = MetOpenKey(strKeyPath_p, false);
       bool retVal = false;
 
       if (rKey != null)
       {
         retVal = true;
+        rKey.Close();
       }
       else
       {
