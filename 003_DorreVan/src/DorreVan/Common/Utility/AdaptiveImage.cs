@@ -100,6 +100,9 @@ namespace DorreVan.Common.Utility {
             if (old == Size.Empty) {
                 return ReloadImage(constraint, t, this.nRenders);
             }
+            if (Double.IsInfinity(constraint.Width) && Double.IsInfinity(constraint.Height)) {
+                constraint = old; // measure the loaded image
+            }
             Size reality = Size.Empty;
 
             if (constraint.Height * this.ratio > constraint.Width) {

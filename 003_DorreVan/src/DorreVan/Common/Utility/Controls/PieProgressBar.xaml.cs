@@ -16,6 +16,7 @@ namespace DorreVan.Common.Utility.Controls
         private Thread objThreadProgressBar;
         private object thisLock = new object();
         private ProgressBar progressBar;
+        private volatile bool blnClosed;
 
         public PieProgressBar()
         {
@@ -36,6 +37,8 @@ namespace DorreVan.Common.Utility.Controls
 
         public void StartProgressBar()
         {
+            CreateProgressBar();
+            MainGrid.Children.Add(progressBar);
             objTimerCtrl = new DispatcherTimer();
             objTimerCtrl.Interval = TimeSpan.FromMilliseconds(100);
             objTimerCtrl.Tick += new EventHandler(OnTimerTick);
@@ -76,7 +79,7 @@ namespace DorreVan.Common.Utility.Controls
 
         private void BarRoutine()
         {
-            while (true)
+            while (!blnClosed)
             {
                 Thread.Sleep(100);
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
@@ -86,6 +89,8 @@ namespace DorreVan.Common.Utility.Controls
 
         public void SetPieProgressBar()
         {
+            CreateProgressBar();
+            MainGrid.Children.Add(progressBar);
             AsyncReciver rv = new AsyncReciver(this.BarRoutine);
             rv.BeginInvoke(null,null);
         }
@@ -113,7 +118,7 @@ namespace DorreVan.Common.Utility.Controls
 
         private void ThreadProcProgressBar()
         {
-            while (true)
+            while (objThreadProgressBar != null)
             {
                 Thread.Sleep(100);
                 lock (thisLock)
@@ -146,6 +151,12 @@ namespace DorreVan.Common.Utility.Controls
                     Close();
                 }
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            blnClosed = true;
+            base.OnClosed(e);
         }
 
     }
