@@ -108,6 +108,10 @@ namespace DorreVan.Common.Utility
     {
         int iCallBackMethod = 0;
         StackFrame objSF     = _obj_st.GetFrame(_call_stack);
+        if(objSF == null)
+        {
+            return -1;
+        }
         MethodBase objMBase  = objSF.GetMethod();
         Type objTypeMethodCalled = objMBase.DeclaringType;
         if(objTypeMethodCalled == null)

@@ -51,10 +51,11 @@ namespace DorreVan.Common.Utility
 		    UInt32 crc32_value_ = 0xFFFFFFFF;
 
             _str_file = Environment.ExpandEnvironmentVariables( _str_file );
+            System.IO.FileStream _obj_file_stream_ = null;
 
             try
             {
-                System.IO.FileStream _obj_file_stream_ = new System.IO.FileStream(_str_file, FileMode.Open,FileAccess.Read,FileShare.Read);
+                _obj_file_stream_ = new System.IO.FileStream(_str_file, FileMode.Open,FileAccess.Read,FileShare.Read);
                 System.IO.BufferedStream obj_buff_stream_ = new System.IO.BufferedStream(_obj_file_stream_);
 			    obj_buff_stream_.Seek(0,SeekOrigin.Begin);
 
@@ -63,13 +64,15 @@ namespace DorreVan.Common.Utility
                 {
 				    CalcCrc32((byte)read_result_, ref crc32_value_);
                 }
-
-			    _obj_file_stream_.Close();				
             }
             catch(Exception _obj_except)
             {  
                 bool rethrow = DorreVan.Common.Utility.Logging.Log.HandleException(_obj_except,System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
                 if(rethrow) throw;
+            }
+            finally
+            {
+                if(_obj_file_stream_ != null) _obj_file_stream_.Close();
             }
 
 		    return ((long)((crc32_value_=~crc32_value_)));

@@ -391,7 +391,7 @@ namespace DorreVan.Common.Utility
             SetButtonVisibility();
             SetMessageVisibility();
             SetCollectionVisibility();
-            if (this.strIsPII != string.Empty)
+            if (this.strIsPII.ToLower() == "visible")
             {
                 stkPII.Visibility = System.Windows.Visibility.Visible;
             }

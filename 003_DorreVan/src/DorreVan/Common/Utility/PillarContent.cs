@@ -170,7 +170,7 @@ namespace DorreVan.Common.Utility
         /// <returns></returns>
         public String GetNodeValue(String nodeName)
         {
-            XPathNavigator _result = this._nav.SelectSingleNode(String.Format("/{0}/Element[@id='{1}']", this._rootNode, nodeName));
+            XPathNavigator _result = this._nav == null ? null : this._nav.SelectSingleNode(String.Format("/{0}/Element[@id='{1}']", this._rootNode, nodeName));
             if (_result != null)
             {
                 return _result.Value;
