@@ -89,7 +89,9 @@ namespace CASLExec
                 WDSDate = WDSDate + (Convert.ToInt32(A[i].ToString() + A[i + 1].ToString()) - 30);
             }
 
-            WDSDate = "200" + WDSDate.Substring(4, 1) + WDSDate.Substring(0, 2) + WDSDate.Substring(2, 2);
+            // the legacy format keeps the year's last digit only: the latest such year up to this one
+            int year = DateTime.Now.Year - (DateTime.Now.Year - Convert.ToInt32(WDSDate.Substring(4, 1))) % 10;
+            WDSDate = year + WDSDate.Substring(0, 2) + WDSDate.Substring(2, 2);
             return WDSDate;
         }
         private static hpCASL.enReturnCode setWSD(string wsd)

@@ -69,12 +69,14 @@ namespace DorreVan.Tests.CASLExec
         [Fact]
         public void LegacyBiosIsReadAndWrittenInTheLegacyFormat()
         {
-            File.WriteAllText(Bios, "303331353800");
+            // the legacy format keeps the year's last digit: last year's date comes back whole
+            int year = DateTime.Now.Year - 1;
+            File.WriteAllText(Bios, "303331353" + year % 10 + "00");
             Assert.Equal(0, Run("1"));
-            Assert.Equal("20080315", File.ReadAllText(Dat));
+            Assert.Equal(year + "0315", File.ReadAllText(Dat));
 
-            Assert.Equal(0, Run("2", "20070520"));
-            Assert.Equal("303532303700", File.ReadAllText(Bios));
+            Assert.Equal(0, Run("2", year + "0520"));
+            Assert.Equal("303532303" + year % 10 + "00", File.ReadAllText(Bios));
             Assert.Null(Invalid());
         }
 
@@ -82,7 +84,7 @@ namespace DorreVan.Tests.CASLExec
         public void DateTheBiosDoesNotKeepMarksCASLInvalid()
         {
             File.WriteAllText(Bios, "303331353800");
-            Assert.Equal(0, Run("2", "20190315"));
+            Assert.Equal(0, Run("2", (DateTime.Now.Year - 10) + "0315"));
             Assert.Equal("1", Invalid());
         }
     }
