@@ -129,7 +129,8 @@ namespace EntitlementService
         }
 
         /// <summary>The TCA-AES warranty page of the unit with that serial number (or, without one, the first
-        /// with that product number): a heading row and a value row per item, a block per entitlement source.</summary>
+        /// with that product number): a heading row and a value row per item, the value twice as the real page
+        /// repeats it, a block per entitlement source.</summary>
         static string Aes(XmlDocument units, string productNo, string serialNo, string country)
         {
             XmlElement unit = serialNo.Length > 0 ? FindUnit(units, serialNo) : null;
@@ -161,7 +162,8 @@ namespace EntitlementService
 
         static void Row(StringBuilder page, string heading, string value)
         {
-            page.Append("<tr>\n<td>").Append(heading).Append("</td>\n</tr>\n<tr>\n<td>").Append(SecurityElement.Escape(value)).Append("</td>\n</tr>\n");
+            page.Append("<tr>\n<td>").Append(heading).Append("</td>\n</tr><tr>\n<td>").Append(SecurityElement.Escape(value))
+                .Append("</td>\n<td>").Append(SecurityElement.Escape(value)).Append("</td>\n</tr>\n");
         }
 
         static XmlElement FindUnit(XmlDocument units, string serialNo)

@@ -37,6 +37,19 @@ namespace DorreVan.Tests.Utility
         }
 
         [Fact]
+        public void LookupByProductNumberAloneReadsThePageItself()
+        {
+            using (new EntitlementStandIn())
+            {
+                ClsAES_MHT_Parser parser = new ClsAES_MHT_Parser();
+                DataTable table = parser.metGetEntitlement(parser.metGetAES_URL("us", "D7X42AV", "", ""));
+
+                Assert.Equal("DorreVan Notebook 15", table.Select("Key = 'Product Description'")[0][1]);
+                Assert.Equal("2014-04-19", table.Select("Key = 'End Date'")[0][1]);
+            }
+        }
+
+        [Fact]
         public void DeliverablesOverSeveralLinesWithUpperCaseBreak()
         {
             string file = Path.GetTempFileName();

@@ -197,7 +197,7 @@ namespace AES_MHT_Parser
                     srReader.Close();
                 }
 
-                if (strAES_URL_p.Contains("custom") || strAES_URL_p.Contains("cntry"))
+                if (strAES_URL_p.Contains("custom") || strAES_URL_p.Contains("serialnum"))
                 {
                     dtEntitleData = metReadHTML_CSID(strTempFileName);
                 }
